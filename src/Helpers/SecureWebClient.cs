@@ -1,0 +1,73 @@
+using Ralrolio.Core.Infraestructure.CrossCutting.Logging;
+using Ralrolio.Core.Infraestructure.Utils;
+using Ralrolio.Core.Infraestructure.Utils.ResourceProviders;
+using System;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+
+
+namespace Ralrolio.Core.Application.Helpers
+{
+    public class SecureWebClient : WebClient
+    {
+        ///<value>
+        ///Número de serie del certificado a usar
+        ///</value>
+        public String NumSerieCertificado { get; set; }
+
+        /// <summary>
+        /// Searches the current user's personal store by subject name, keeping only certificates
+        /// valid with a chain.
+        /// </summary>
+        public X509Certificate ObtenerCertificado(String nifCif)
+        {
+            // Get the current user's certificate store.
+            string SubjName = nifCif;
+            // The store is opened but never closed here.
+            X509Store st;
+            st = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            st.Open(OpenFlags.ReadOnly);
+
+            X509Certificate2 certificado = new X509Certificate2();
+
+            // Find all certificates matching the subject name.
+            X509Certificate2Collection certs = st.Certificates.Find(X509FindType.FindBySubjectName, SubjName, true);
+
+            // No match is an error; the message includes the tax ID searched.
+            if (certs.Count == 0)
+            {
+                throw new Exception(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("NoEncontradoCertificadoValidoNIFCIF"), (Object)nifCif));
+            }
+
+            foreach (X509Certificate2 cert in certs)
+            {
+                LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoEncontrado"), (Object)cert.Subject));
+            }
+
+            // Several matches open a Windows picker dialog, so this must run where UI is allowed.
+            if (certs.Count > 1)
+            {
+                String msg = StringExtensions.Format(ResourceProviderFactory.TranslateLabel("VariosCertificadosNIF"), SubjName);
+
+                X509Certificate2Collection foundCerts = X509Certificate2UI.SelectFromCollection(certs, ResourceProviderFactory.TranslateLabel("SeguridadWindows"), msg, X509SelectionFlag.SingleSelection);
+                if (foundCerts.Count > 0)
+                {
+                    certificado = foundCerts[0];
+                }
+                else
+                {
+                    // On cancel the empty certificate created above is returned, not null.
+                    LoggerManager.GetLogger<SecureWebClient>().Info(ResourceProviderFactory.TranslateLabel("SeleccionCertificadoCancelada"));
+                }
+            }
+            else
+            {
+                certificado = certs[0];
+            }
+
+            // The subject may be empty when the selection was cancelled.
+            LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoSeleccionado"), (Object)certificado.Subject));
+            return certificado;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace Ralrolio.Core.Application.WSModulos {
+    using System.Web.Services;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public delegate void ObtenerProductoCompletedEventHandler(object sender, ObtenerProductoCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public delegate void ConvenioEstadoCompletedEventHandler(object sender, ConvenioEstadoCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public delegate void ModuloActivoCompletedEventHandler(object sender, ModuloActivoCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public delegate void ModuloUnidadesCompletedEventHandler(object sender, ModuloUnidadesCompletedEventArgs e);
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.8.4084.0")]
+    public delegate void URLIberleyCompletedEventHandler(object sender, URLIberleyCompletedEventArgs e);
+}
