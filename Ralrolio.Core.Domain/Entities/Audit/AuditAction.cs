@@ -1,0 +1,9 @@
+namespace Ralrolio.Core.Domain.Entities.Audit
+{
+    public enum AuditAction
+    {
+        Insert,
+        Update,
+        Delete
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralrolio.Core.Domain.Entities.Security
+{
+    public interface IUser
+    {
+        string UserName { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralrolio.Core.Domain
+{
+    /// <summary>
+    /// Repositorio de entidades cuyo identificador es de tipo TTypeId.
+    /// </summary>
+    public interface IRepositoryFactoryWithTypeId<TTypeId>
+    {
+    }
+}
