@@ -5,7 +5,7 @@ using Ralrolio.Core.Domain;
 using Ralrolio.Core.Domain.Entities.Audit;
 using Ralrolio.Core.Infraestructure.CrossCutting;
 using Ralrolio.Core.Infraestructure.CrossCutting.Dependency;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

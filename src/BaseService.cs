@@ -12,12 +12,9 @@ using Ralrolio.Core.Infraestructure.CrossCutting.Dependency;
 using Ralrolio.Core.Infraestructure.CrossCutting.Logging;
 using Ralrolio.Core.Infraestructure.CrossCutting.Scope;
 using Ralrolio.Core.Infraestructure.Utils;
-using Ralrolio.Core.Infraestructure.Utils.Clases;
 using Ralrolio.Core.Application.Authorization.Interfaces;
 using Ralrolio.Core.Application.Dto;
 using Ralrolio.Core.Application.Dto.Base;
-using Ralrolio.Core.Application.Dto.Common;
-using Ralrolio.Core.Application.Dto.Entities;
 using Ralrolio.Core.Application.Interfaces;
 using Ralrolio.Core.Infraestructure.Validation;
 
@@ -314,7 +311,7 @@ namespace Ralrolio.Core.Application
             // Copiar las Referencias del DTO principal, que no siguen las convenciones especiales Id => Entity (ver debajo)
             result = GetEntityFromDto(result, dto.Id);
             // Copiar los Valores del DTO principal
-            result = DtoEntityPropertyReplicator.CopyPropertyValuesFromDto(result, dto, convertEmptyStringsToNull: false);
+            result = DtoEntityPropertyReplicator.CopyPropertyValuesFromDto(result, dto);
             // With a non-zero id the repository copy replaces the passed-in instance. With id 0
             // the instance passed in is kept, so new entities must be created by the caller.
             return result;
@@ -424,7 +421,7 @@ namespace Ralrolio.Core.Application
                         addEntityMethod(entity);
                     }
 
-                    entity = DtoEntityPropertyReplicator.CopyPropertyValuesFromDto(entity, dto, convertEmptyStringsToNull: false);
+                    entity = DtoEntityPropertyReplicator.CopyPropertyValuesFromDto(entity, dto);
                     // IndexOf finds the entity just attached or matched. The replicator may return
                     // a different instance, and this writes it back into the same position.
                     entities[entities.IndexOf(entity)] = entity;
@@ -445,7 +442,7 @@ namespace Ralrolio.Core.Application
                 throw new InvalidOperationException("Cannot create entities of type {0}".Format(typeof(TEntityList)));
 
             var entity = entityConstructor();
-            entity = DtoEntityPropertyReplicator.CopyPropertyValuesFromDto(entity, dto, convertEmptyStringsToNull: false);
+            entity = DtoEntityPropertyReplicator.CopyPropertyValuesFromDto(entity, dto);
 
             return entity;
         }

@@ -7,7 +7,6 @@ using Ralrolio.Core.Domain.Entities.Security;
 using Ralrolio.Core.Infraestructure.CrossCutting.Dependency;
 using Ralrolio.Core.Infraestructure.CrossCutting.Logging;
 using Ralrolio.Core.Infraestructure.CrossCutting.Scope;
-using Ralrolio.Core.Infraestructure.File.Exceptions;
 using Ralrolio.Core.Application.Authentication;
 using Ralrolio.Core.Domain.Entities;
 using Ralrolio.Core.Application.Dto.Security;
@@ -60,7 +59,7 @@ namespace Ralrolio.Core.Application.Authorization
 
             foreach (var empresaId in empresasId)
             {
-                var permiso = this.CurrentUser.IsAllowedTo(empresaId);
+                var permiso = CurrentUser.IsAllowedTo(empresaId);
                 if (!permiso) inacceesibles.Add(empresaId);
             }
 
@@ -78,7 +77,7 @@ namespace Ralrolio.Core.Application.Authorization
 
             foreach (var empresaId in empresasNifCif.Keys.ToList())
             {
-                var permiso = this.CurrentUser.IsAllowedTo(empresaId);
+                var permiso = CurrentUser.IsAllowedTo(empresaId);
                 if (!permiso)
                 {
                     var nifCif = empresasNifCif[empresaId];

@@ -3,7 +3,6 @@ using Ralrolio.Core.Domain.Entities.Security;
 using Ralrolio.Core.Infraestructure.CrossCutting.Dependency;
 using Ralrolio.Core.Infraestructure.CrossCutting.Logging;
 using Ralrolio.Core.Infraestructure.CrossCutting.Scope;
-using Ralrolio.Core.Infraestructure.File.Exceptions;
 using Ralrolio.Core.Application.Authentication;
 using Ralrolio.Core.Domain.Entities;
 using Ralrolio.Core.Application.Authorization.Interfaces;
@@ -22,5 +21,13 @@ namespace Ralrolio.Core.Application.Authorization
         }
 
         public IRepositoryFactoryWithTypeId<TTypeId> RepositoryFactory { get; private set; }
+
+        /// <summary>
+        /// Every read is allowed.
+        /// </summary>
+        public bool CanRead<TEntity>(Entity ambit) where TEntity : EntityWithTypedId<TTypeId>
+        {
+            return true;
+        }
     }
 }

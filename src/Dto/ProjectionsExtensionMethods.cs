@@ -9,7 +9,7 @@ using Ralrolio.Core.Domain.Entities;
 using Ralrolio.Core.Infraestructure.CrossCutting.Unity;
 using AutoMapper;
 using Ralrolio.Core.Infraestructure.Utils;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Ralrolio.Core.Application.Dto
 {

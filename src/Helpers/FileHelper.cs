@@ -15,7 +15,6 @@ using System.Xml.Serialization;
 using Ralrolio.Core.Infraestructure.File;
 using Ralrolio.Core.Infraestructure.File.StoreKeepers;
 using Ralrolio.Core.Infraestructure.Utils;
-using AEATCom;
 
 
 namespace Ralrolio.Core.Application.Helpers

@@ -35,4 +35,12 @@ namespace Ralrolio.Core.Application.Interfaces
         void WithRepositoryFactory(IRepositoryFactory repositoryFactory);
     }
 
+    /// <summary>
+    /// Servicio cuyo listado usa el mismo DTO que el detalle, como BaseService&lt;TEntity, TDto&gt;.
+    /// </summary>
+    public interface IBaseService<TDto> : IBaseService<TDto, TDto>
+        where TDto : BaseDto
+    {
+    }
+
 }
