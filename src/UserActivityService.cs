@@ -67,11 +67,12 @@ namespace Ralrolio.Core.Application
             var res = GetAll();
             // A record matches when its activity period overlaps the range: it closes on or after
             // desde and opens on or before hasta. For example, activity from 10:00 to 11:00
-            // matches a range from 10:30 to 12:00. A null or empty vista or usuario skips that
+            // matches a range from 10:30 to 12:00. An activity still open (no ClosingDate) matches
+            // every range that ends on or after its opening. A null or empty vista or usuario skips that
             // filter.
             res = res.Where(x => (string.IsNullOrEmpty(vista) || x.ViewName == vista) 
                 && (string.IsNullOrEmpty(usuario) || x.User == usuario)
-                && x.ClosingDate.Value >= desde
+                && (x.ClosingDate == null || x.ClosingDate.Value >= desde)
                 && x.OpeningDate <= hasta ).ToList();
             return res;
         }

@@ -115,9 +115,7 @@ namespace Ralrolio.Core.Application.Authorization
 
             if (CurrentUser.Role == null) return false;
 
-            // The ambit argument is not used here; permissions are always checked against the
-            // default TAmbitDto.
-            return CurrentUser.Role.IsAllowedTo(permission, default(TAmbitDto));
+            return CurrentUser.Role.IsAllowedTo(permission, (TAmbitDto)(object)ambit);
         }
 
         private static UserDto<TRoleDto, TPermissionDto, TAmbitDto> CurrentUser
