@@ -12,8 +12,8 @@ namespace Ralrolio.Core.Infraestructure.CrossCutting.Unity
 {
     /// <summary>
     /// Contenedor de la aplicación. Al crearse registra el adaptador de tipos y, por convención, cada
-    /// clase concreta de los ensamblados Ralrolio cargados que implementa ITransientDependency o
-    /// ILifetimeDependency, bajo sus interfaces que no son marcas. El llamador registra su
+    /// clase pública concreta de los ensamblados Ralrolio cargados que implementa ITransientDependency
+    /// o ILifetimeDependency, bajo sus interfaces que no son marcas. El llamador registra su
     /// IRepositoryFactory (y lo que sus servicios necesiten) antes de resolverlos.
     /// </summary>
     public static class ContainerBootstrapper
@@ -42,7 +42,7 @@ namespace Ralrolio.Core.Infraestructure.CrossCutting.Unity
             var result = new UnityContainer();
             result.RegisterInstance<ITypeAdapter>(new AutoMapperTypeAdapter());
 
-            var dependencies = RalrolioTypes().Where(x => x.IsClass && !x.IsAbstract && !x.ContainsGenericParameters
+            var dependencies = RalrolioTypes().Where(x => x.IsClass && x.IsVisible && !x.IsAbstract && !x.ContainsGenericParameters
                 && Markers.Take(2).Any(marker => marker.IsAssignableFrom(x)));
             foreach (var type in dependencies)
             {
