@@ -5,6 +5,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Caliburn.Micro;
+using Newtonsoft.Json;
 using Ralrolio.Core.Infraestructure.Utils.Threading;
 using Ralrolio.Core.Infraestructure.CrossCutting.Unity;
 using Ralrolio.Core.Infraestructure.CrossCutting.Logging;
@@ -14,6 +15,7 @@ namespace Ralrolio.Core.Application.Dto.Base
     /// <summary>
     /// Class to be used as base for DTO objects.
     /// </summary>
+    [JsonObject(MemberSerialization.OptOut)]
     public abstract class BaseDtoWithTypeId<TTypeId> : PropertyChangedBase, IDataErrorInfo
     {
         /// <summary>
@@ -297,6 +299,7 @@ namespace Ralrolio.Core.Application.Dto.Base
         /// <summary>
         /// Retorna lista incluyendo el objeto para realizar validación
         /// </summary>
+        [JsonIgnore]
         public virtual IList<BaseDtoWithTypeId<TTypeId>> ToValidate
         {
             get
