@@ -16,6 +16,24 @@ namespace Ralrolio.Core.Application.Helpers
         public String NumSerieCertificado { get; set; }
 
         /// <summary>
+        /// Each request carries the certificate with NumSerieCertificado from the current user's
+        /// personal store.
+        /// </summary>
+        protected override WebRequest GetWebRequest(Uri address)
+        {
+            var request = base.GetWebRequest(address);
+            var httpRequest = request as HttpWebRequest;
+            if (httpRequest != null && !String.IsNullOrEmpty(NumSerieCertificado))
+            {
+                var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadOnly);
+                httpRequest.ClientCertificates.AddRange(store.Certificates.Find(X509FindType.FindBySerialNumber, NumSerieCertificado, false));
+                store.Close();
+            }
+            return request;
+        }
+
+        /// <summary>
         /// Searches the current user's personal store by subject name, keeping only certificates
         /// valid with a chain.
         /// </summary>
