@@ -23,6 +23,15 @@ namespace Ralrolio.Core.Application.Tests
 
     public class ProjectionTests
     {
+        private readonly ITypeAdapter adapter;
+
+        public ProjectionTests()
+        {
+            // The program's start: building the container configures the static mapper, which
+            // CopyToDataTable calls directly.
+            adapter = ContainerBootstrapper.Container.Resolve<ITypeAdapter>();
+        }
+
         private static UserActivity Activity(string user)
         {
             return new UserActivity { Id = 3, User = user, ViewName = "Nominas", OpeningDate = new DateTime(2026, 1, 5, 10, 0, 0), DurationInUse = 90000 };
@@ -58,7 +67,6 @@ namespace Ralrolio.Core.Application.Tests
         public void Lists_and_queries_are_projected_item_by_item()
         {
             var activities = new List<UserActivity> { Activity("ana"), Activity("eva") };
-            var adapter = ContainerBootstrapper.Container.Resolve<ITypeAdapter>();
 
             Assert.Equal(new[] { "ana", "eva" }, activities.ProjectedAsCollection<UserActivity, UserActivityDto>().Select(x => x.User));
             Assert.Equal(new[] { "ana", "eva" }, activities.AsQueryable().ProjectedAsCollection<UserActivity, UserActivityDto>(adapter).Select(x => x.User));
