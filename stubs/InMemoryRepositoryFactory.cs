@@ -1,9 +1,12 @@
 // Stand-in for the framework's data layer and its database server: the entities live in memory, for
-// as long as this instance does. Every member does the work the real repository does over its tables.
+// as long as this instance does. Every member does the work the real repository does over its tables:
+// it stores and hands out copies, so a change reaches the store only through SaveOrUpdate, and a
+// condition that reads through a null reference is no match, as in a database query.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Reflection;
 using Ralrolio.Core.Domain;
 using Ralrolio.Core.Domain.Entities;
 using Ralrolio.Core.Domain.Specification;
@@ -12,15 +15,18 @@ namespace Ralrolio.Stubs
 {
     public class InMemoryRepositoryFactory : IRepositoryFactory, IRepositoryFactoryWithTypeId<int>
     {
+        private static readonly MethodInfo memberwiseClone =
+            typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
         private readonly List<Entity> entities = new List<Entity>();
 
         /// <summary>
-        /// A snapshot of the stored entities of type T. Their references are already in memory, so
+        /// Copies of the stored entities of type T. Their references are already in memory, so
         /// the related properties need no loading.
         /// </summary>
         public IQueryable<T> GetAll<T>(params Expression<Func<T, object>>[] relatedProperties) where T : Entity
         {
-            return entities.OfType<T>().ToList().AsQueryable();
+            return entities.OfType<T>().Select(Copy).ToList().AsQueryable();
         }
 
         public T GetById<T>(int id, params Expression<Func<T, object>>[] relatedProperties) where T : Entity
@@ -30,12 +36,30 @@ namespace Ralrolio.Stubs
 
         public T GetSingleMatching<T>(ISpecification<T> specification) where T : Entity
         {
-            return GetAll<T>().SingleOrDefault(specification.IsSatisfiedBy());
+            return GetAllMatching(specification).SingleOrDefault();
         }
 
         public IQueryable<T> GetAllMatching<T>(ISpecification<T> specification) where T : Entity
         {
-            return GetAll<T>().Where(specification.IsSatisfiedBy());
+            var condition = specification.IsSatisfiedBy().Compile();
+            return GetAll<T>().AsEnumerable().Where(x => Matches(condition, x)).ToList().AsQueryable();
+        }
+
+        private static bool Matches<T>(Func<T, bool> condition, T entity)
+        {
+            try
+            {
+                return condition(entity);
+            }
+            catch (NullReferenceException)
+            {
+                return false;
+            }
+        }
+
+        private static T Copy<T>(T entity) where T : Entity
+        {
+            return (T)memberwiseClone.Invoke(entity, null);
         }
 
         /// <summary>
@@ -47,10 +71,8 @@ namespace Ralrolio.Stubs
             if (entity.Id == 0)
                 entity.Id = sameType.Select(x => x.Id).DefaultIfEmpty().Max() + 1;
 
-            if (entities.Contains(entity)) return;
-
             entities.RemoveAll(x => sameType.Contains(x) && x.Id == entity.Id);
-            entities.Add(entity);
+            entities.Add(Copy(entity));
         }
 
         public void Delete<T>(int id) where T : Entity
@@ -61,7 +83,7 @@ namespace Ralrolio.Stubs
         public void DeleteRange<T>(IEnumerable<T> toDelete) where T : Entity
         {
             foreach (var entity in toDelete.ToList())
-                entities.Remove(entity);
+                entities.RemoveAll(x => x.GetType() == entity.GetType() && x.Id == entity.Id);
         }
 
         public int GetFirstId<T>() where T : Entity

@@ -39,6 +39,7 @@ namespace Ralrolio.Core.Application.Tests
 
             var admin = AddUser("ana", "secreto");
             admin.IsAdmin = true;
+            Repository.SaveOrUpdate(admin);
             LogIn(admin);
             Assert.True(Authorization.HasPermission("Nominas"));
 
@@ -77,6 +78,7 @@ namespace Ralrolio.Core.Application.Tests
 
             var admin = AddUser("noa", "secreto");
             admin.IsAdmin = true;
+            Repository.SaveOrUpdate(admin);
             LogIn(admin);
             Assert.Empty(Authorization.EmpresasWithoutAccess(companies));
             Assert.Empty(Authorization.EmpresasWithoutAccessByNifCif(nifs));

@@ -20,6 +20,9 @@ namespace Ralrolio.Core.Application.Tests
             Assert.False(checker.DoesDuplicateExist(new Permiso { Identifier = "Ventas", Ambit = madrid }));
             Assert.False(checker.DoesDuplicateExist(stored));
             Assert.False(checker.DoesDuplicateExist(new Empresa { Nombre = "Madrid" }));
+
+            Repository.SaveOrUpdate(new Permiso { Identifier = "Ventas" });
+            Assert.False(checker.DoesDuplicateExist(new Permiso { Identifier = "Ventas", Ambit = madrid }));
         }
     }
 }

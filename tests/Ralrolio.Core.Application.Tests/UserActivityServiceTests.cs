@@ -92,6 +92,12 @@ namespace Ralrolio.Core.Application.Tests
             Assert.Contains("ana", Assert.Throws<DuplicateException>(() => service.SaveOrUpdate(again)).Message);
             service.SaveOrUpdate(saved);
             Assert.Single(service.GetAll());
+
+            saved.User = null;
+            Assert.Throws<ValidationException>(() => service.SaveOrUpdate(saved));
+            saved.User = "eva";
+            Assert.True(service.Validate(saved));
+            Assert.Equal("ana", service.GetById(saved.Id).User);
         }
 
         [Fact]
@@ -124,7 +130,7 @@ namespace Ralrolio.Core.Application.Tests
 
             entities = new List<UserActivity> { kept, dropped };
             probe.FillFromDtos(entities, new List<UserActivityDto> { keptDto }, true);
-            Assert.Equal(new[] { kept }, Repository.GetAll<UserActivity>());
+            Assert.Equal(new[] { kept.Id }, Repository.GetAll<UserActivity>().Select(x => x.Id));
         }
 
         [Fact]
@@ -136,7 +142,7 @@ namespace Ralrolio.Core.Application.Tests
             var current = new File { Id = 5 };
             var option = new ContextualMenuOption { Icon = current };
 
-            Assert.Same(logo, probe.CopyReference<ContextualMenuOption, ContextualMenuOptionDto, File>(option, new ContextualMenuOptionDto { Icon = new FileDto { Id = logo.Id } }, "Icon"));
+            Assert.Equal("logo", probe.CopyReference<ContextualMenuOption, ContextualMenuOptionDto, File>(option, new ContextualMenuOptionDto { Icon = new FileDto { Id = logo.Id } }, "Icon").Nombre);
             Assert.Same(current, probe.CopyReference<ContextualMenuOption, ContextualMenuOptionDto, File>(option, new ContextualMenuOptionDto { Icon = new FileDto { Id = 5 } }, "Icon"));
             Assert.Null(probe.CopyReference<ContextualMenuOption, ContextualMenuOptionDto, File>(option, new ContextualMenuOptionDto(), "Icon"));
         }
