@@ -70,9 +70,7 @@ namespace Ralrolio.Core.Application
 
             foreach (MemberInfo member in dtoMembers)
             {
-                // In this path a member marked Clonable is also skipped when excluding
-                // identifiers, because of the last condition here.
-                if (excludeIdentifierValues && (member.Name == "Id" || member.Name == "Version" || !IsClonable(member) || member.GetCustomAttributes(typeof(ClonableAttribute)).Any())) continue;
+                if (excludeIdentifierValues && (member.Name == "Id" || member.Name == "Version" || !IsClonable(member))) continue;
 
                 Predicate<MemberInfo> nameEqualPredicate = x => x.Name == member.Name;
 

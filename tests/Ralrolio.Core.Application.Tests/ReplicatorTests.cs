@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ralrolio.Core.Application.Dto.Audit;
+using Ralrolio.Core.Domain.Entities;
 using Ralrolio.Core.Domain.Entities.Audit;
 using Xunit;
 
@@ -33,12 +34,32 @@ namespace Ralrolio.Core.Application.Tests
             Assert.Null(copy.User);
             Assert.Equal("Lugo", copy.Empresa);
 
-            var fromEntity = DtoEntityPropertyReplicator.CopyPropertyValuesEntityFromEntity(new UserActivity(), Stored(), true);
-            Assert.Equal(0, fromEntity.Id);
-            Assert.Null(fromEntity.ViewName);
-            Assert.Equal("Lugo", fromEntity.Empresa);
-
             Assert.Equal(7, DtoEntityPropertyReplicator.CopyPropertyValuesEntityFromEntity(new UserActivity(), Stored()).Id);
+        }
+
+        private class Nomina : Entity
+        {
+            [DomainSignature]
+            [Clonable]
+            public string Codigo { get; set; }
+
+            [DomainSignature]
+            public string Empleado { get; set; }
+
+            public string Mes { get; set; }
+        }
+
+        [Fact]
+        public void Excluding_identifiers_between_entities_still_copies_clonable_signature_members()
+        {
+            var original = new Nomina { Id = 3, Codigo = "N-1", Empleado = "ana", Mes = "Enero" };
+
+            var copy = DtoEntityPropertyReplicator.CopyPropertyValuesEntityFromEntity(new Nomina(), original, true);
+
+            Assert.Equal(0, copy.Id);
+            Assert.Null(copy.Empleado);
+            Assert.Equal("N-1", copy.Codigo);
+            Assert.Equal("Enero", copy.Mes);
         }
 
         [Fact]
