@@ -42,7 +42,7 @@ namespace Ralrolio.Stubs
         public IQueryable<T> GetAllMatching<T>(ISpecification<T> specification) where T : Entity
         {
             var condition = specification.IsSatisfiedBy().Compile();
-            return GetAll<T>().AsEnumerable().Where(x => Matches(condition, x)).ToList().AsQueryable();
+            return entities.OfType<T>().Where(x => Matches(condition, x)).Select(Copy).ToList().AsQueryable();
         }
 
         private static bool Matches<T>(Func<T, bool> condition, T entity)
