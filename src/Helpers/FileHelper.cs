@@ -396,8 +396,7 @@ namespace Ralrolio.Core.Application.Helpers
             String xml = null;
             {
                 // Load web data
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3
-                                   | SecurityProtocolType.Tls
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls
                                    | SecurityProtocolType.Tls11
                                    | SecurityProtocolType.Tls12;
             }

@@ -149,6 +149,7 @@ namespace Ralrolio.Core.Application.Tests
                 Assert.Equal("<nomina/>", FileHelper.DownloadFileXML(address + "privado", "ana", "secreto"));
                 Assert.Throws<WebException>(() => FileHelper.DownloadFileXML(address + "privado", "ana", "otra"));
                 Assert.Throws<WebException>(() => FileHelper.DownloadFileXML(address + "privado"));
+                Assert.Equal((SecurityProtocolType)0, ServicePointManager.SecurityProtocol & SecurityProtocolType.Ssl3);
             }
         }
 
