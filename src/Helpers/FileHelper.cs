@@ -144,7 +144,9 @@ namespace Ralrolio.Core.Application.Helpers
                     if (!rutaDestino.StartsWith(prefijoDestino, StringComparison.OrdinalIgnoreCase))
                         throw new IOException($"La entrada '{entry.FullName}' queda fuera del directorio de destino.");
 
-                    entry.ExtractToFile(rutaDestino);
+                    // A folder entry (empty Name) only creates its folder.
+                    Directory.CreateDirectory(Path.GetDirectoryName(rutaDestino));
+                    if (entry.Name.Length > 0) entry.ExtractToFile(rutaDestino);
                 }
             }
         }

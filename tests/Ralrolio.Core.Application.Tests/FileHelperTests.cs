@@ -58,6 +58,15 @@ namespace Ralrolio.Core.Application.Tests
 
             Assert.Equal("1", File.ReadAllText(Path.Combine(target.FullName, "uno.txt")));
             Assert.Equal("2", File.ReadAllText(Path.Combine(target.FullName, "dos.txt")));
+
+            using (var archive = ZipFile.Open(Path.Combine(target.FullName, "carpetas.zip"), ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("sub/");
+                using (var writer = new StreamWriter(archive.CreateEntry("sub/tres.txt").Open()))
+                    writer.Write("3");
+            }
+            FileHelper.Decompress(new FileInfo(Path.Combine(target.FullName, "carpetas.zip")));
+            Assert.Equal("3", File.ReadAllText(Path.Combine(target.FullName, "sub", "tres.txt")));
         }
 
         [Fact]
