@@ -39,12 +39,11 @@ namespace Ralrolio.Core.Application.Authentication
         }
 
 		/// <summary>
-		/// Roles are matched by Name only; for an anonymous identity User is null and this throws
-		/// instead of returning false.
+		/// Roles are matched by Name only; an anonymous identity (null User) is in no role.
 		/// </summary>
 		public bool IsInRole(UserRole<TPermission, TAmbit> role)
 		{
-		    var roleDto = this.Identity.User.Role;
+		    var roleDto = this.Identity.User?.Role;
 			return roleDto != null && roleDto.Name == role.Name;
 		}
 
@@ -55,7 +54,7 @@ namespace Ralrolio.Core.Application.Authentication
 
 	    public bool IsInRole(string role)
 	    {
-	        var roleDto = Identity.User.Role;
+	        var roleDto = Identity.User?.Role;
 	        return roleDto != null && roleDto.Name == role;
 	    }
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Ralrolio.Core.Application.Authentication;
 using Xunit;
 
 namespace Ralrolio.Core.Application.Tests
@@ -37,6 +38,8 @@ namespace Ralrolio.Core.Application.Tests
             Assert.Equal(wrong.Message, unknown.Message);
             Assert.Throws<UnauthorizedAccessException>(() => Authentication.AuthenticateUser(null, "secreto"));
             Assert.False(Thread.CurrentPrincipal.Identity.IsAuthenticated);
+            Assert.False(Thread.CurrentPrincipal.IsInRole("Nominas"));
+            Assert.False(((Principal<Permiso, Empresa, PermisoDto, EmpresaDto, RolDto>)Thread.CurrentPrincipal).IsInRole(new Rol { Name = "Nominas" }));
         }
 
         [Fact]
