@@ -18,6 +18,9 @@ namespace Ralrolio.Core.Application.Tests
             dto.ViewName = "Nominas";
 
             Assert.True(dto.HasChanges);
+
+            dto.HasChanges = false;
+            Assert.False(dto.HasChanges);
         }
 
         [Fact]

@@ -111,10 +111,10 @@ namespace Ralrolio.Core.Application.Dto.Base
         {
             if (TrackChanges)
             {
-                if (!HasChanges)
+                if (!HasChanges && propertyName != nameof(HasChanges))
                 {
-                    // The guard stops the recursion here: HasChanges calls back into this method,
-                    // but by then it is already true.
+                    // HasChanges calls back into this method: the guard stops the recursion, and
+                    // the property name lets the flag be cleared, e.g. after saving.
                     HasChanges = true;
                 }
                 Validate();
