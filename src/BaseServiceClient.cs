@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Ralrolio.Core.Application
 {
@@ -27,6 +28,7 @@ namespace Ralrolio.Core.Application
             Route = this.ToString().Substring(this.ToString().LastIndexOf(".") + 1).Replace("ServiceClient", "");
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public TDto GetById(int entityId)
         {
             // The URL segment is this method's own name via GetCurrentMethodName, so renaming
@@ -51,6 +53,7 @@ namespace Ralrolio.Core.Application
             return dtos;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public TDto Clone(int entityId)
         {
             HttpResponseMessage response = Client.GetAsync(Route + "/" + GetCurrentMethodName() + "/" + entityId).Result;
@@ -84,6 +87,7 @@ namespace Ralrolio.Core.Application
             response.EnsureSuccessStatusCode();
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void BeforeDelete(int entityId)
         {
             // The id travels both in the URL and as the JSON body.
@@ -105,6 +109,7 @@ namespace Ralrolio.Core.Application
             return dto;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Boolean Validate(TDto dto)
         {
             HttpResponseMessage response = Client.PostAsJsonAsync(Route + "/" + GetCurrentMethodName(), dto).Result;
@@ -112,6 +117,7 @@ namespace Ralrolio.Core.Application
             return response.Content.ReadAsAsync<Boolean>().Result;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CheckDuplicateEntity(TDto dto)
         {
             // Returns nothing; a duplicate can surface only as a non-success status that throws.
@@ -119,6 +125,7 @@ namespace Ralrolio.Core.Application
             response.EnsureSuccessStatusCode();
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Int32 GetFirstId()
         {
             HttpResponseMessage response = Client.GetAsync(Route + "/" + GetCurrentMethodName()).Result;
@@ -127,9 +134,10 @@ namespace Ralrolio.Core.Application
         }
 
         /// <summary>
-        /// Frame 1 is the caller, so this must be called directly from the public method; inlining
-        /// or a wrapper would yield the wrong name.
+        /// Frame 1 is the caller, so this must be called directly from the public method; a wrapper
+        /// would yield the wrong name. This method and its callers are kept from being inlined.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public String GetCurrentMethodName()
         {
             StackTrace stackTrace = new StackTrace();
