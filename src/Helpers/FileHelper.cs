@@ -382,7 +382,7 @@ namespace Ralrolio.Core.Application.Helpers
                 wc.Proxy = WebRequest.DefaultWebProxy;
                 wc.Credentials = CredentialCache.DefaultCredentials;
                 wc.Proxy.Credentials = CredentialCache.DefaultCredentials;
-                wc.NumSerieCertificado = wc.ObtenerCertificado(nifCif).GetSerialNumberString();
+                wc.NumSerieCertificado = wc.ObtenerCertificado(nifCif)?.GetSerialNumberString();
                 var data = wc.DownloadData(url);
 
                 File.WriteAllBytes(ficheroSalida, data);

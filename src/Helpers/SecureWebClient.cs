@@ -46,7 +46,7 @@ namespace Ralrolio.Core.Application.Helpers
             st = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             st.Open(OpenFlags.ReadOnly);
 
-            X509Certificate2 certificado = new X509Certificate2();
+            X509Certificate2 certificado = null;
 
             // Find all certificates matching the subject name.
             X509Certificate2Collection certs = st.Certificates.Find(X509FindType.FindBySubjectName, SubjName, true);
@@ -74,7 +74,7 @@ namespace Ralrolio.Core.Application.Helpers
                 }
                 else
                 {
-                    // On cancel the empty certificate created above is returned, not null.
+                    // On cancel no certificate is chosen and null is returned.
                     LoggerManager.GetLogger<SecureWebClient>().Info(ResourceProviderFactory.TranslateLabel("SeleccionCertificadoCancelada"));
                 }
             }
@@ -83,8 +83,8 @@ namespace Ralrolio.Core.Application.Helpers
                 certificado = certs[0];
             }
 
-            // The subject may be empty when the selection was cancelled.
-            LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoSeleccionado"), (Object)certificado.Subject));
+            // The subject is empty when the selection was cancelled.
+            LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoSeleccionado"), (Object)certificado?.Subject));
             return certificado;
         }
     }
