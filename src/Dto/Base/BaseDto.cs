@@ -223,11 +223,10 @@ namespace Ralrolio.Core.Application.Dto.Base
             var listaProperties = dto.GetType().GetProperties().Where(x => x.PropertyType.IsGenericType && IsList(x));
             foreach (var property in listaProperties)
             {
-                // Reaching a property named ToValidate, or one with no getter, ends the whole
-                // loop, not just that property. List properties after it are skipped.
+                // A property named ToValidate, or one with no getter, is skipped.
                 if (property.Name == "ToValidate" || !property.CanRead)
                 {
-                    return;
+                    continue;
                 }
                 var listProperty = property.GetValue(dto);
                 if (listProperty == null)
@@ -355,11 +354,10 @@ namespace Ralrolio.Core.Application.Dto.Base
             var listaProperties = dto.GetType().GetProperties().Where(x => x.PropertyType.IsGenericType && IsList(x));
             foreach (var property in listaProperties)
             {
-                // Same early exit as the notifying walk: ToValidate, or an unreadable property,
-                // stops the remaining lists.
+                // Same skip as the notifying walk: ToValidate, or an unreadable property.
                 if (property.Name == "ToValidate" || !property.CanRead)
                 {
-                    return;
+                    continue;
                 }
                 var listProperty = property.GetValue(dto);
                 if (listProperty == null)
