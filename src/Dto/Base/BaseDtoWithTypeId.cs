@@ -174,9 +174,10 @@ namespace Ralrolio.Core.Application.Dto.Base
         public BaseDtoWithTypeId<TTypeId> AddError(string propertyName, string error, bool addOrUpdate = false)
         {
             // AddError revalidates at once, so errors reflects the new message immediately;
-            // addOrUpdate has no effect on the result.
+            // addOrUpdate replaces the messages the property already had.
             if (this.artificialErrors.ContainsKey(propertyName))
             {
+                if (addOrUpdate) this.artificialErrors[propertyName].Clear();
                 this.artificialErrors[propertyName].Add(error);
             }
             else
@@ -184,7 +185,7 @@ namespace Ralrolio.Core.Application.Dto.Base
                 this.artificialErrors.Add(propertyName, new List<string> { error });
             }
 
-            // Calling AddError twice with the same text stores the message twice.
+            // Without addOrUpdate, calling AddError twice with the same text stores the message twice.
             this.Validate();
 
             return this;
