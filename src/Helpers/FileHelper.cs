@@ -240,11 +240,11 @@ namespace Ralrolio.Core.Application.Helpers
             }
             var path = Path.GetTempPath();
             path += fileName;
-            var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write);
-
-            var bytes = memoryStream.ToArray();
-            fileStream.Write(bytes, 0, bytes.Length);
-            fileStream.Close();
+            using (var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
+            {
+                var bytes = memoryStream.ToArray();
+                fileStream.Write(bytes, 0, bytes.Length);
+            }
 
             if (!String.IsNullOrEmpty(path))
                 Process.Start(path);
