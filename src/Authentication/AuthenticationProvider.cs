@@ -38,10 +38,10 @@ namespace Ralrolio.Core.Application.Authentication
         #region IAuthenticationProvider Members
 
         /// <summary>
-        /// Obtiene el usuario usando el login y la contrase√±a proporcionadas.
+        /// Obtiene el usuario usando el login y la contraseña proporcionadas.
         /// </summary>
-        /// <param name="login">Este usuario identifica al usuario que est√° intentando acceder a la aplicaci√≥n.</param>
-        /// <param name="password">Esta contrase√±a autentica el usuario que est√° intentando accede a la aplicaci√≥n.</param>
+        /// <param name="login">Este usuario identifica al usuario que está intentando acceder a la aplicación.</param>
+        /// <param name="password">Esta contraseña autentica el usuario que está intentando accede a la aplicación.</param>
         /// <returns>
         /// The <typeparamref name="TUserDto"/>.
         /// </returns>
@@ -79,17 +79,17 @@ namespace Ralrolio.Core.Application.Authentication
 
             TUserDto userDto = user.ProjectedAs<TUserDto>();
 
-            //APLICAMOS informaci√≥n del usuario autenticado a Principal
+            //APLICAMOS información del usuario autenticado a Principal
             if (setUserIntoPrincipal) SetUserIntoPrincipal(userDto);
 
             return userDto;
         }
 
         /// <summary>
-        /// Comprueba que el usuario y la contrase√±a pertenecen a un usuario con rol de Super Administrador.
+        /// Comprueba que el usuario y la contraseña pertenecen a un usuario con rol de Super Administrador.
         /// </summary>
         /// <param name="login">Usuario a ser comprobado.</param>
-        /// <param name="password">Contrase√±a a ser comprobada.</param>
+        /// <param name="password">Contraseña a ser comprobada.</param>
         /// <returns>True si los datos pertenecen a un usuario con rol de Super Administrador, False si no.</returns>
         public bool IsSuperAdmin(string login, string password)
         {
@@ -120,9 +120,9 @@ namespace Ralrolio.Core.Application.Authentication
         }
 
         /// <summary>
-        /// Obtiene la informaci√≥n del usuario actualmente autenticado.
+        /// Obtiene la información del usuario actualmente autenticado.
         /// </summary>
-        /// <returns>Informaci√≥n del usuario actualmente autenticado.</returns>
+        /// <returns>Información del usuario actualmente autenticado.</returns>
         /// <exception cref="InvalidCastException">Si no fuera una instancia de mi clase Principal.</exception>
         public TUserDto GetCurrentUser()
         {
@@ -159,8 +159,8 @@ namespace Ralrolio.Core.Application.Authentication
         }
 
         /// <summary>
-        /// Aplica la informaci√≥n de un usuario al Principal de la aplicaci√≥n.
-        /// Dicho Principal pasar√° a identificarse como ese usuario.
+        /// Aplica la información de un usuario al Principal de la aplicación.
+        /// Dicho Principal pasará a identificarse como ese usuario.
         /// </summary>
         /// <param name="user">Usuario a aplicar.</param>
         private static void SetUserIntoPrincipal(TUserDto user)

@@ -9,7 +9,7 @@ namespace Ralrolio.Core.Application.Authentication
 	/// <summary>
 	/// Implements the <see cref="IPrincipal"/> interface.
     /// 
-    /// Utilizado para guardar la informaci√≥n del objeto que actualmente est√° emitiendo las peticiones en el Thread actual.
+    /// Utilizado para guardar la información del objeto que actualmente está emitiendo las peticiones en el Thread actual.
 	/// </summary>
 	public class Principal<TPermission, TAmbit, TPermissionDto, TAmbitDto, TRoleDto>: IPrincipal
         where TPermission : Permission<TAmbit>
