@@ -40,10 +40,6 @@ namespace Ralrolio.Core.Application
 
         public IList<AuditDto> GetAllAudits(string tabla, string usuario, DateTime? fechaInicio, DateTime? fechaFinal)
         {
-            // fechaInicioMinima and fechaMaxima are computed but the filters below use fechaInicio
-            // and fechaFinal directly, so a null bound simply adds no date condition.
-            var fechaInicioMinima = fechaInicio ?? new DateTime(1980, 1, 1);
-            var fechaMaxima = fechaFinal ?? DateTime.Now.AddDays(1);
             IList<AuditDto> toReturn = null;
             var data = RepositoryFactory.GetAll<Audit>().Where(a => !VariablesAccesibles.TablasExcluidas.Contains(a.TypeName));
             // Each filter is applied only when its argument is given; null or empty tabla or

@@ -152,7 +152,6 @@ namespace Ralrolio.Core.Application.Authentication
             {
                 var currentUserDto = GetCurrentUser();
                 var user = GetUser(currentUserDto.UserName);
-                Principal<TPermission, TAmbit, TPermissionDto, TAmbitDto, TRoleDto> principal = (Principal<TPermission, TAmbit, TPermissionDto, TAmbitDto, TRoleDto>)System.Threading.Thread.CurrentPrincipal;                
                 TUserDto userDto = user.ProjectedAs<TUserDto>();
                 SetUserIntoPrincipal(userDto);
             }
