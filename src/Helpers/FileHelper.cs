@@ -368,7 +368,7 @@ namespace Ralrolio.Core.Application.Helpers
             {
                 stream.Position = 0;
                 bytes = new byte[stream.Length];
-                stream.Read(bytes, 0, (int)bytes.Length);
+                stream.Read(bytes, 0, bytes.Length);
             }
             return bytes;
         }

@@ -40,7 +40,6 @@ namespace Ralrolio.Core.Application.Helpers
         public X509Certificate ObtenerCertificado(String nifCif)
         {
             // Get the current user's certificate store.
-            string SubjName = nifCif;
             // The store is opened but never closed here.
             X509Store st;
             st = new X509Store(StoreName.My, StoreLocation.CurrentUser);
@@ -49,23 +48,23 @@ namespace Ralrolio.Core.Application.Helpers
             X509Certificate2 certificado = null;
 
             // Find all certificates matching the subject name.
-            X509Certificate2Collection certs = st.Certificates.Find(X509FindType.FindBySubjectName, SubjName, true);
+            X509Certificate2Collection certs = st.Certificates.Find(X509FindType.FindBySubjectName, nifCif, true);
 
             // No match is an error; the message includes the tax ID searched.
             if (certs.Count == 0)
             {
-                throw new Exception(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("NoEncontradoCertificadoValidoNIFCIF"), (Object)nifCif));
+                throw new Exception(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("NoEncontradoCertificadoValidoNIFCIF"), nifCif));
             }
 
             foreach (X509Certificate2 cert in certs)
             {
-                LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoEncontrado"), (Object)cert.Subject));
+                LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoEncontrado"), cert.Subject));
             }
 
             // Several matches open a Windows picker dialog, so this must run where UI is allowed.
             if (certs.Count > 1)
             {
-                String msg = StringExtensions.Format(ResourceProviderFactory.TranslateLabel("VariosCertificadosNIF"), SubjName);
+                String msg = StringExtensions.Format(ResourceProviderFactory.TranslateLabel("VariosCertificadosNIF"), nifCif);
 
                 X509Certificate2Collection foundCerts = X509Certificate2UI.SelectFromCollection(certs, ResourceProviderFactory.TranslateLabel("SeguridadWindows"), msg, X509SelectionFlag.SingleSelection);
                 if (foundCerts.Count > 0)
@@ -84,7 +83,7 @@ namespace Ralrolio.Core.Application.Helpers
             }
 
             // The subject is empty when the selection was cancelled.
-            LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoSeleccionado"), (Object)certificado?.Subject));
+            LoggerManager.GetLogger<SecureWebClient>().Info(StringExtensions.Format(ResourceProviderFactory.TranslateLabel("CertificadoSeleccionado"), certificado?.Subject));
             return certificado;
         }
     }
