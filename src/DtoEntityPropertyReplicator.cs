@@ -65,10 +65,10 @@ namespace Ralrolio.Core.Application
         {
             if (entity == null || original == null) return entity;
 
-            IList<MemberInfo> dtoMembers = GetFieldsAndProperties(original);
+            IList<MemberInfo> originalMembers = GetFieldsAndProperties(original);
             IList<MemberInfo> entityMembers = GetFieldsAndProperties(entity);
 
-            foreach (MemberInfo member in dtoMembers)
+            foreach (MemberInfo member in originalMembers)
             {
                 if (excludeIdentifierValues && (member.Name == "Id" || member.Name == "Version" || !IsClonable(member))) continue;
 

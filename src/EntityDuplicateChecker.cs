@@ -121,16 +121,16 @@ namespace Ralrolio.Core.Application
             // operand types, including when the value is null.
             var valueExpression = Expression.Constant(propertyValue, signatureProperty.PropertyType);
 
-            var entityType = Expression.Parameter(typeof(TEntity));
+            var entityParameter = Expression.Parameter(typeof(TEntity));
             // The signature property is looked up by name on TEntity, so it must exist on TEntity
             // and not only on a derived runtime type.
-            var entityMember = Expression.PropertyOrField(entityType, signatureProperty.Name);
+            var entityMember = Expression.PropertyOrField(entityParameter, signatureProperty.Name);
             var comparison = Expression.Equal(entityMember, valueExpression);
 
 
-            var memberAccess = Expression.Lambda<Func<TEntity, bool>>(comparison, entityType);
+            var propertyCriteria = Expression.Lambda<Func<TEntity, bool>>(comparison, entityParameter);
 
-            return ExpressionBuilder.And(criteria, memberAccess);
+            return ExpressionBuilder.And(criteria, propertyCriteria);
         }
 
         private static Expression<Func<TEntity, bool>> AppendEntityPropertyCriteriaTo<TEntity>(
@@ -138,8 +138,8 @@ namespace Ralrolio.Core.Application
             where TEntity : Entity
         {
             //Prepare the relation
-            var entityType = Expression.Parameter(typeof(TEntity));
-            var entityMember = Expression.PropertyOrField(entityType, signatureProperty.Name);
+            var entityParameter = Expression.Parameter(typeof(TEntity));
+            var entityMember = Expression.PropertyOrField(entityParameter, signatureProperty.Name);
             // Compares the related record's Id through the navigation property, so the related
             // type must expose a member named Id.
             var entityIdMember = Expression.PropertyOrField(entityMember, "Id");
@@ -150,9 +150,9 @@ namespace Ralrolio.Core.Application
 
             //Build and add the expression
             var comparison = Expression.Equal(entityIdMember, valueExpression);
-            var memberAccess = Expression.Lambda<Func<TEntity, bool>>(comparison, entityType);
+            var propertyCriteria = Expression.Lambda<Func<TEntity, bool>>(comparison, entityParameter);
 
-            var map = ExpressionBuilder.And(criteria, memberAccess);
+            var map = ExpressionBuilder.And(criteria, propertyCriteria);
 
             return map;
         }

@@ -18,8 +18,8 @@ namespace Ralrolio.Core.Application
             IRepositoryFactory repositoryFactory, 
             ITypeAdapter typeAdapter, 
             IAuthorizationManager authManager, 
-            IEntityDuplicateChecker entityDuplicaterChecker) :
-            base(repositoryFactory, typeAdapter, authManager, entityDuplicaterChecker) { }
+            IEntityDuplicateChecker entityDuplicateChecker) :
+            base(repositoryFactory, typeAdapter, authManager, entityDuplicateChecker) { }
 
        
         public override UserActivityDto Clone(int entityId)

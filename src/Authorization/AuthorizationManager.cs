@@ -48,11 +48,11 @@ namespace Ralrolio.Core.Application.Authorization
 
         public IList<int> EmpresasWithoutAccess(IList<int> empresasId)
         {
-            IList<int> inacceesibles = new List<int>();
+            IList<int> inaccesibles = new List<int>();
 
             // Admins and super-administrators get an empty list, meaning access to every company
             // given.
-            if (CurrentUser != null && (CurrentUser.IsAdmin || SuperAdminProvider.IsSuperAdmin(CurrentUser.UserName, CurrentUser.HashedPassword))) return inacceesibles;
+            if (CurrentUser != null && (CurrentUser.IsAdmin || SuperAdminProvider.IsSuperAdmin(CurrentUser.UserName, CurrentUser.HashedPassword))) return inaccesibles;
             // With no user or no permissions every requested company is reported as inaccessible,
             // e.g. [3, 7] returns [3, 7].
             if (CurrentUser == null || (CurrentUser != null && !CurrentUser.HasPermissions())) return empresasId;
@@ -60,17 +60,17 @@ namespace Ralrolio.Core.Application.Authorization
             foreach (var empresaId in empresasId)
             {
                 var permiso = CurrentUser.IsAllowedTo(empresaId);
-                if (!permiso) inacceesibles.Add(empresaId);
+                if (!permiso) inaccesibles.Add(empresaId);
             }
 
-            return inacceesibles;
+            return inaccesibles;
         }
 
         public IList<string> EmpresasWithoutAccessByNifCif(Dictionary<int, string> empresasNifCif)
         {
-            IList<string> inacceesibles = new List<string>();
+            IList<string> inaccesibles = new List<string>();
 
-            if (CurrentUser != null && (CurrentUser.IsAdmin || SuperAdminProvider.IsSuperAdmin(CurrentUser.UserName, CurrentUser.HashedPassword))) return inacceesibles;
+            if (CurrentUser != null && (CurrentUser.IsAdmin || SuperAdminProvider.IsSuperAdmin(CurrentUser.UserName, CurrentUser.HashedPassword))) return inaccesibles;
             // Returns the NIF/CIF values rather than the keys; the same company rules as
             // EmpresasWithoutAccess apply.
             if (CurrentUser == null || (CurrentUser != null && !CurrentUser.HasPermissions())) return empresasNifCif.Select(x => x.Value).ToList();
@@ -81,11 +81,11 @@ namespace Ralrolio.Core.Application.Authorization
                 if (!permiso)
                 {
                     var nifCif = empresasNifCif[empresaId];
-                    inacceesibles.Add(nifCif);
+                    inaccesibles.Add(nifCif);
                 }
             }
 
-            return inacceesibles;
+            return inaccesibles;
         }
     
 

@@ -272,10 +272,10 @@ namespace Ralrolio.Core.Application.Dto.Base
                 {
                     continue;
                 }
-                var dto1 = (BaseDto)dtoPropertyValue;
-                if (dto1.IsNotifying != isNotifying && !parents.Contains(dto1))
+                var aggregate = (BaseDto)dtoPropertyValue;
+                if (aggregate.IsNotifying != isNotifying && !parents.Contains(aggregate))
                 {
-                    InternalSetNotifying(dto1, isNotifying, parents);
+                    InternalSetNotifying(aggregate, isNotifying, parents);
                 }
             }
         }
@@ -339,10 +339,10 @@ namespace Ralrolio.Core.Application.Dto.Base
                 {
                     continue;
                 }
-                var dto1 = (BaseDto)dtoPropertyValue;
-                if (dto1.TrackChanges != trackChanges && !parents.Contains(dto1))
+                var aggregate = (BaseDto)dtoPropertyValue;
+                if (aggregate.TrackChanges != trackChanges && !parents.Contains(aggregate))
                 {
-                    InternalSetTrackChanges(dto1, trackChanges, parents);
+                    InternalSetTrackChanges(aggregate, trackChanges, parents);
                 }
             }
         }
