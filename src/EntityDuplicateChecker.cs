@@ -152,9 +152,7 @@ namespace Ralrolio.Core.Application
             var comparison = Expression.Equal(entityIdMember, valueExpression);
             var propertyCriteria = Expression.Lambda<Func<TEntity, bool>>(comparison, entityParameter);
 
-            var map = ExpressionBuilder.And(criteria, propertyCriteria);
-
-            return map;
+            return ExpressionBuilder.And(criteria, propertyCriteria);
         }
     }
 }

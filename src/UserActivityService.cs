@@ -51,8 +51,7 @@ namespace Ralrolio.Core.Application
 
         public override UserActivityDto NewDto()
         {
-            var obj = new UserActivity();
-            return obj.ProjectedAs<UserActivityDto>(TypeAdapter);
+            return new UserActivity().ProjectedAs<UserActivityDto>(TypeAdapter);
         }
 
         public IList<string> GetViewNames()

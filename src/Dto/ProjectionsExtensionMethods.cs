@@ -237,8 +237,7 @@ namespace Ralrolio.Core.Application.Dto
             var objType = obj.GetType();
             // Only public instance members are read. Fields come before properties in the returned
             // list.
-            var lst = ((IEnumerable<MemberInfo>)objType.GetFields(BindingFlags.Public | BindingFlags.Instance)).Concat(objType.GetProperties(BindingFlags.Public | BindingFlags.Instance)).ToList();
-            return lst;
+            return ((IEnumerable<MemberInfo>)objType.GetFields(BindingFlags.Public | BindingFlags.Instance)).Concat(objType.GetProperties(BindingFlags.Public | BindingFlags.Instance)).ToList();
         }
 
         #endregion

@@ -266,8 +266,7 @@ namespace Ralrolio.Core.Application.Helpers
 
         static decimal GetFileSizeKB(int byteCount)
         {
-            var size = (decimal)byteCount / 1024;
-            return size;
+            return (decimal)byteCount / 1024;
         }
 
         public static bool IsFactible(byte[] data, int maxSizeKB)

@@ -128,8 +128,7 @@ namespace Ralrolio.Core.Application.Dto.Security
         {
             get
             {
-                bool result = Permissions.Any(x => x.HasChangesWithAggregates);
-                return result;
+                return Permissions.Any(x => x.HasChangesWithAggregates);
             }
         }
     }
